@@ -1,0 +1,9 @@
+namespace QuataTro.CyleTia.Api.Formatters
+{
+	/// <summary>
+	/// An internal class with no members.
+	/// </summary>
+	class PatientInformationFormatter
+	{
+	}
+}
