@@ -1,9 +1,23 @@
+using CyleTia.Api.Entity;
+
 namespace CyleTia.Api
 {
 	/// <summary>
-	/// Empty type that exists only so the name can be referred to.
+	/// The presentation templates that formatters apply to entity values.
 	/// </summary>
 	public class TemplateDefinitions
 	{
+		public static readonly PersonNamePresentation Person_NamePresentation = new PersonNamePresentation();
+
+		/// <summary>
+		/// Presents a person name by its last name.
+		/// </summary>
+		public class PersonNamePresentation
+		{
+			public string Format(PersonName name)
+			{
+				return name?.LastName ?? "";
+			}
+		}
 	}
 }

@@ -477,7 +477,9 @@ namespace CyleTia.Controls
             Graphics g = GdiDoubleBuffer.BeginPaint(m.HWnd, out paintParams);
             if (g == null)
             {
-                // If the double buffer could not start a paint, nothing is drawn.
+                // If the double buffer could not start a paint, the standard painting runs
+                // instead; it also validates the region, so that WM_PAINT does not repeat.
+                base.WndProc(ref m);
                 return;
             }
             try

@@ -2,7 +2,6 @@ namespace CyleTia.License
 {
 	using System;
 
-	using CyleTia.Global;
 
 	/// <summary>
 	/// Every identifier extends OidBase. For example, SerialNumber expands to 1.3.6.1.4.1.29228.4
