@@ -7,6 +7,9 @@ using CyleTia.Controls;
 using QuataTro.CyleTia.Api;
 using Xunit;
 
+// Windows Forms under Mono runs one X driver for the process: no two tests may drive it at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace CyleTia.Tests
 {
     [Flags]
