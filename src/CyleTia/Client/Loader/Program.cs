@@ -94,8 +94,9 @@ namespace CyleTia.Client.Loader
 
 		public static void ShowError(IWin32Window owner, ErrorHandler error)
 		{
-			MessageBox.Show(owner, $"Error {error.ErrorCode}: {error.Message}\r\n\r\n{error.GetDetailedErrorInfo()}", "CyleTia",
-				MessageBoxButtons.OK, MessageBoxIcon.Error);
+			if (MessageBox.Show(owner, $"Error {error.ErrorCode}: {error.Message}\r\n\r\nShow the details?", "CyleTia",
+				MessageBoxButtons.YesNo, MessageBoxIcon.Error) == DialogResult.Yes)
+				MessageBox.Show(owner, error.GetDetailedErrorInfo(), "Error details");
 		}
 	}
 }
