@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 if [ "${1:-}" != nobuild ]; then
   dotnet build tests/CyleTia.Tests.csproj -nologo -v q
   dotnet build projects/CyleTia.Client.Loader/CyleTia.Client.Loader.csproj -nologo -v q
+  dotnet build examples/ControlsExample/ControlsExample.csproj -nologo -v q
   for lib in user32 gdi32 kernel32 dwmapi; do
     gcc -shared -fPIC -O2 -o "bin/lib$lib.so" stubs/win32/win32.c
   done

@@ -42,6 +42,7 @@ namespace CyleTia.Controls
             this.BackColor = Color.White;
             this.ForeColor = Color.Black;
             _bindingManager = new BindingManager(this);
+            _bindingManager.PropertyChanged += (sender, e) => GetValue();
             RequiredValidationMessage = "You have to enter a value for this field";
             ParseErrorMessage = "The value entered is not valid";
 

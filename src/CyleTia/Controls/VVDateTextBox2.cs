@@ -32,7 +32,8 @@ namespace CyleTia.Controls
         public VVDateTextBox2()
         {
             PrepareLocale(CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern);
-            ParseErrorMessage = "Please specify a valid date using format {0}";
+            ParseErrorMessage = string.Format("Please specify a valid date using format {0}",
+                CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern.ToLower());
             TextFormat = DataFormat.Date;            
         }
 
