@@ -115,7 +115,9 @@ namespace CyleTia.Tests
                 var active = new VVCheckBox { BoundMember = "Active" };
                 var archived = new VVCheckBox { BoundMember = "Options:Archived" };
                 var missing = new VVTextBox { BoundMember = "Nickname" };
-                form.Controls.AddRange(new Control[] { name, sameName, age, active, archived, missing });
+                var ageChoice = new VVComboBox { BoundMember = "Age" };
+                ageChoice.Items.AddRange(new object[] { new ComboBoxItem<int>(40), new ComboBoxItem<int>(41) });
+                form.Controls.AddRange(new Control[] { name, sameName, age, active, archived, missing, ageChoice });
 
                 BindingManager.Bind(form, person);
                 Assert.Equal("Ann", name.Text);
@@ -131,6 +133,7 @@ namespace CyleTia.Tests
                 Assert.Equal("Bea", person.Name);
                 Assert.Equal(41, person.Age);
                 Assert.Equal("Bea", sameName.Text);
+                Assert.Equal(41, ageChoice.SelectedValue);
 
                 active.Checked = false;
                 Assert.False(person.Active);
