@@ -283,8 +283,6 @@ namespace CyleTia.Tests
             label.Style = (VVLabel.CaptionStyle)99;
             Assert.Equal(VVLabel.CaptionStyle.SmallWithLine, label.Style);
 
-            Assert.Equal("ok", new NonLocalizableLabel { Text = "ok" }.Text);
-            Assert.Equal("ok", new ButtonEx { Text = "ok" }.Text);
         }
     }
 

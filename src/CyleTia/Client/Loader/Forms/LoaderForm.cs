@@ -60,7 +60,11 @@ namespace CyleTia.Client.Loader.Forms
 				_mruList.Load();
 			_clearMruButton.Visible = settings.UseMruList;
 			FillServerList();
-			ServerList.SelectedIndexChanged += (sender, e) => HostField.Text = (ServerList.SelectedValue as ServerHostInfo)?.HostAndPort;
+			ServerList.SelectedIndexChanged += (sender, e) =>
+			{
+				if (ServerList.SelectedValue is ServerHostInfo server)
+					HostField.Text = server.HostAndPort;
+			};
 
 			AutoConnectBox.Checked = settings.AutoConnect;
 			AutoConnectBox.CheckedChanged += (sender, e) => { Settings.Dynamic.AutoConnect = AutoConnectBox.Checked; Settings.Dynamic.Save(); };
@@ -94,12 +98,10 @@ namespace CyleTia.Client.Loader.Forms
 		/// </summary>
 		private void FillServerList()
 		{
-			var selected = ServerList.SelectedValue;
 			ServerList.Items.Clear();
 			var servers = _settings.Servers.Concat(_mruList.GetList()).Concat(_directoryServers).Distinct();
 			foreach (var server in servers)
 				ServerList.Items.Add(new ComboBoxItem<ServerHostInfo>(server));
-			ServerList.SelectItem(selected);
 		}
 
 		internal void ActivateFromAnotherInstance()
