@@ -499,8 +499,8 @@ namespace CyleTia.Controls
         protected override void WndProc(ref Message m)
         {
            
-            // WM_PAINT is handled entirely here and never reaches base.WndProc. This keeps the
-            // native combo box from painting over the custom drawing.
+            // WM_PAINT is handled here and reaches base.WndProc only when the custom drawing
+            // cannot start. This keeps the native combo box from painting over the custom drawing.
             if (m.Msg == InternalNativeMethods.WM_PAINT)
             {
                 OnWmPaint(ref m);
