@@ -99,9 +99,13 @@ namespace CyleTia.Client.Loader.Forms
 		private void FillServerList()
 		{
 			ServerList.Items.Clear();
-			var servers = _settings.Servers.Concat(_mruList.GetList()).Concat(_directoryServers).Distinct();
-			foreach (var server in servers)
+			foreach (var server in KnownServers().Distinct())
 				ServerList.Items.Add(new ComboBoxItem<ServerHostInfo>(server));
+		}
+
+		private IEnumerable<ServerHostInfo> KnownServers()
+		{
+			return _settings.Servers.Concat(_mruList.GetList()).Concat(_directoryServers);
 		}
 
 		internal void ActivateFromAnotherInstance()
@@ -120,7 +124,7 @@ namespace CyleTia.Client.Loader.Forms
 				return;
 			}
 			// A server from the list keeps its description.
-			host = _settings.Servers.Concat(_mruList.GetList()).Concat(_directoryServers).FirstOrDefault(host.Equals) ?? host;
+			host = KnownServers().FirstOrDefault(host.Equals) ?? host;
 
 			_connecting = new CancellationTokenSource();
 			SetBusy(true);
