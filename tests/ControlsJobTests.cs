@@ -320,6 +320,18 @@ namespace CyleTia.Tests
                 Assert.False(combo.CanPaste);
                 Assert.False(((IClipboardSelectAll)combo).CanSelectAll);
 
+                combo.DropDownStyle = ComboBoxStyle.DropDown;
+                combo.Text = "one two";
+                combo.Select(0, 4);
+                ((IClipboardCut)combo).Cut();
+                Assert.Equal("two", combo.Text);
+                combo.Select(combo.Text.Length, 0);
+                ((IClipboardPaste)combo).Paste();
+                Assert.Equal("twoone ", combo.Text);
+                combo.Select(0, 3);
+                ((IClipboardCopy)combo).Copy();
+                Assert.Equal("two", Clipboard.GetText());
+
                 Clipboard.SetText("12/05/2024");
                 Assert.True(new VVDateTextBox2().CanPaste);
                 Clipboard.SetText("soon");

@@ -829,6 +829,8 @@ namespace CyleTia.Controls
 
         void IClipboardCut.Cut()
         {
+            Clipboard.SetText(SelectedText);
+            SelectedText = string.Empty;
         }
 
         bool IClipboardCopy.CanCopy
@@ -838,6 +840,7 @@ namespace CyleTia.Controls
 
         void IClipboardCopy.Copy()
         {
+            Clipboard.SetText(SelectedText);
         }
 
         public virtual bool CanPaste
@@ -847,6 +850,7 @@ namespace CyleTia.Controls
 
         void IClipboardPaste.Paste()
         {
+            SelectedText = Clipboard.GetText();
         }
 
         bool IClipboardSelectAll.CanSelectAll
@@ -855,7 +859,7 @@ namespace CyleTia.Controls
         }
 
         /// <summary>
-        /// Only SelectAll does anything. The Cut, Copy and Paste members have no body.
+        /// Cut, Copy and Paste act on the selected text through the ComboBox's own members.
         /// </summary>
         void IClipboardSelectAll.SelectAll()
         {
