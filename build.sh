@@ -13,4 +13,8 @@ if [ "${1:-}" != nobuild ]; then
 fi
 [ "${1:-}" = notest ] && exit 0
 runner=$(ls -d ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48)
-xvfb-run -a mono "$runner/xunit.console.exe" bin/CyleTia.Tests.dll -noshadow -appdomains denied
+# The tests get a fresh registry and settings folder, so they neither read nor change the loader's own.
+state=$(mktemp -d)
+trap 'rm -rf "$state"' EXIT
+MONO_REGISTRY_PATH="$state/registry" XDG_DATA_HOME="$state/data" \
+  xvfb-run -a mono "$runner/xunit.console.exe" bin/CyleTia.Tests.dll -noshadow -appdomains denied
