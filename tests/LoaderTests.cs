@@ -151,14 +151,16 @@ namespace CyleTia.Tests
             using (var first = new InstanceWatcher("tests.activation"))
             using (var activated = new ManualResetEventSlim())
             {
-                first.ActivateInstance += (sender, e) => activated.Set();
+                string message = null;
+                first.ActivateInstance += (sender, e) => { message = e.Message; activated.Set(); };
                 Assert.True(first.IsFirstInstance);
                 using (var second = new InstanceWatcher("tests.activation"))
                 {
                     Assert.False(second.IsFirstInstance);
-                    second.Activate();
+                    second.Activate("/host alpha.example");
                 }
                 Assert.True(activated.Wait(5000));
+                Assert.Equal("/host alpha.example", message);
             }
         }
 

@@ -60,10 +60,18 @@ namespace CyleTia.RestClient
             var m = _rxIPv4.Match(s);
             if(m.Success)
             {
+                IPAddress v4;
+                int v4Port;
+                if (!IPAddress.TryParse(m.Groups["addr"].Value, out v4))
+                    return false;
                 if (m.Groups["port"].Success)
-                    ep = new IPEndPoint(IPAddress.Parse(m.Groups["addr"].Value), Int32.Parse(m.Groups["port"].Value));
+                {
+                    if (!Int32.TryParse(m.Groups["port"].Value, out v4Port) || v4Port > IPEndPoint.MaxPort)
+                        return false;
+                    ep = new IPEndPoint(v4, v4Port);
+                }
                 else
-                    ep = new IPEndPoint(IPAddress.Parse(m.Groups["addr"].Value), 0);
+                    ep = new IPEndPoint(v4, 0);
                 return true;
             }
 
@@ -91,7 +99,7 @@ namespace CyleTia.RestClient
                 else
                 {
                     int port;
-                    if (!Int32.TryParse(s.Substring(i+1), out port))
+                    if (!Int32.TryParse(s.Substring(i+1), out port) || port < IPEndPoint.MinPort || port > IPEndPoint.MaxPort)
                         return false;
                     ep = new IPEndPoint(addr, port);
                 }

@@ -82,9 +82,10 @@ namespace CyleTia.Api.Entity
                 // The matching registry view is chosen so that a 32-bit process still reads the
                 // 64-bit hive.
                 var view = Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32;
-                var reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view);
+                using var reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view);
+                using var key = reg.OpenSubKey(@"Software\QuataTro\CyleTia");
                 // Gives null when the key or value is missing or is not a string.
-                return reg.OpenSubKey(@"Software\QuataTro\CyleTia")?.GetValue("InstallationId") as string;
+                return key?.GetValue("InstallationId") as string;
             }
             catch
             {
@@ -98,7 +99,9 @@ namespace CyleTia.Api.Entity
             {
                 // Takes the SID of the first local account and keeps only its domain part, which
                 // is the machine SID; any failure gives an empty string.
-                return new System.Security.Principal.SecurityIdentifier((byte[])new DirectoryEntry("WinNT://" + Environment.MachineName + ",Computer").Children.Cast<DirectoryEntry>().First().InvokeGet("objectSID"), 0).AccountDomainSid.Value;
+                using var computer = new DirectoryEntry("WinNT://" + Environment.MachineName + ",Computer");
+                using var account = computer.Children.Cast<DirectoryEntry>().First();
+                return new System.Security.Principal.SecurityIdentifier((byte[])account.InvokeGet("objectSID"), 0).AccountDomainSid.Value;
             }
             catch
             {

@@ -63,10 +63,10 @@ namespace CyleTia.Client.Loader.Internal
 					{
 						throw new MaintenanceModeException(maintTask.Result);
 					}
-					// Maintenance mode is off, so success depends only on the package list; any
-					// fault from it goes to the catch below.
-					await connectTask;
 				}
+				// Maintenance mode is off, so success depends only on the package list; any
+				// fault from it, whichever task finished first, goes to the catch below.
+				await connectTask;
 
 				// We got what we need and didn't fail. We are good to go.
 				_client = client;

@@ -19,11 +19,12 @@ namespace CyleTia.Client.Loader.Internal
 			var task = Task.Run(() =>
 			{
 				ICommunicationObject channel = null;
+				ChannelFactory<ICyleTiaServer> factory = null;
 				try
 				{
 					var serverUri = "net.tcp://" + hostName + ":6400/loader/R4/ICyleTiaServer";
 					var binding = new NetTcpBinding(SecurityMode.TransportWithMessageCredential, true);
-					var factory = new ChannelFactory<ICyleTiaServer>(binding, new EndpointAddress(new Uri(serverUri)));
+					factory = new ChannelFactory<ICyleTiaServer>(binding, new EndpointAddress(new Uri(serverUri)));
 					binding.Security.Message.ClientCredentialType = MessageCredentialType.UserName;
 					binding.Security.Transport.ClientCredentialType = TcpClientCredentialType.Certificate;
 					binding.OpenTimeout = TimeSpan.FromSeconds(3);
@@ -52,6 +53,11 @@ namespace CyleTia.Client.Loader.Internal
 					try
 					{
 						channel?.Close();
+					}
+					catch { }
+					try
+					{
+						factory?.Abort();
 					}
 					catch { }
 				}

@@ -49,6 +49,7 @@ namespace CyleTia.Client.Loader.Internal
 			if (_isFirstInstance)
 			{
 				_keepRunning = true;
+				_messageData = MemoryMappedFile.CreateOrOpen(_uniqueAppName + "::file", 65536);
 				_instanceActivationMonitorThread = new Thread(InstanceMonitorThread);
 				_instanceActivationMonitorThread.IsBackground = true;
 				_instanceActivationMonitorThread.Name = nameof(InstanceWatcher) + ".MonitorThread";
@@ -84,8 +85,8 @@ namespace CyleTia.Client.Loader.Internal
 				throw new ObjectDisposedException(nameof(InstanceWatcher));
 			if (_isFirstInstance)
 				return;
-			// The message travels through a 64 KB named shared-memory block. The handle is kept
-			// open until the first instance can read it.
+			// The message travels through a 64 KB named shared-memory block that the first instance
+			// also holds open.
 			_messageData = MemoryMappedFile.CreateOrOpen(_uniqueAppName + "::file", 65536);
 			if (message != null)
 			{
@@ -114,8 +115,6 @@ namespace CyleTia.Client.Loader.Internal
 
 					// An instance is activating using this application instance:
 					string message = null;
-					// In the first instance _messageData is never assigned here, so the message is
-					// always null in that process.
 					if (_messageData != null)
 					{
 						using (var accessor = _messageData.CreateViewStream())
@@ -152,6 +151,7 @@ namespace CyleTia.Client.Loader.Internal
 				_synchronizationEvent.Close();
 				_synchronizationEvent = null;
 			}
+			_messageData?.Dispose();
 		}
 
 		void OnActivateInstance(ActivateInstanceEventArgs e)

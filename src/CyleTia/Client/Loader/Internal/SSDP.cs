@@ -83,20 +83,21 @@ namespace CyleTia.Client.Loader.Internal
 			properties.Add("objectClass");
 			properties.Add("serviceDNSName");
 			properties.Add("serviceBindingInformation");
-			var searcher = new DirectorySearcher(searchFilter)
+			using var searcher = new DirectorySearcher(searchFilter)
 			{
 				SearchRoot = root
 			};
 			searcher.PropertiesToLoad.AddRange(properties.ToArray());
 			searcher.ClientTimeout = TimeSpan.FromSeconds(30);
-			var result = searcher.FindAll();
+			using var result = searcher.FindAll();
 			if (result != null)
 			{
 				foreach (SearchResult _connectionPoint in result)
 				{
 					try
 					{
-						servers.Add(new ServerHostInfo(_connectionPoint.GetDirectoryEntry()));
+						using var entry = _connectionPoint.GetDirectoryEntry();
+						servers.Add(new ServerHostInfo(entry));
 					}
 					catch
 					{

@@ -33,8 +33,8 @@ namespace CyleTia.Client.Loader.Internal
 
 		static List<CultureInfo> EnumerateSatelliteAssemblies()
 		{
-			// Turns the CodeBase URI into a local path by removing the file scheme prefix.
-			string path = Assembly.GetEntryAssembly().CodeBase.Replace("file:///", "");
+			// Turns the CodeBase URI into a local path, a network share's included.
+			string path = new Uri(Assembly.GetEntryAssembly().CodeBase).LocalPath;
 			string dir = Path.GetDirectoryName(path);
 			string filename = Path.ChangeExtension(Path.GetFileName(path), "resources.dll");
 

@@ -22,7 +22,7 @@ namespace CyleTia.Client.Loader.Management
 		{
 			try
 			{
-				var root = Registry.LocalMachine.OpenSubKey(ROOT, false);
+				using var root = Registry.LocalMachine.OpenSubKey(ROOT, false);
 				if (root != null)
 					LoadSettings(appSettings, root);
 			}
@@ -38,7 +38,7 @@ namespace CyleTia.Client.Loader.Management
 		/// </summary>
 		public static void Save(DefaultAppSettings appSettings)
 		{
-			var root = Registry.LocalMachine.OpenSubKey(ROOT, true);
+			using var root = Registry.LocalMachine.OpenSubKey(ROOT, true);
 
 			// The flag defaults to true: true removes the value and false stores 0, which
 			// LoadSettings reads back as false.
