@@ -41,6 +41,9 @@ namespace CyleTia.Tests
                 Assert.Equal("80.25 kg", label.Text);
                 person.Weight = 90;
                 Assert.Equal("90", weight.Text);
+                weight.Text = "95";
+                weight.Text = "90";
+                Assert.Equal(90m, person.Weight);
                 person.Age = 50;
                 Assert.Equal("fifty", age.Text);
                 age.SelectedIndex = 0;
@@ -107,6 +110,7 @@ namespace CyleTia.Tests
             }
 
             public new void OnLeave(EventArgs e) => base.OnLeave(e);
+            public new void OnKeyPress(KeyPressEventArgs e) => base.OnKeyPress(e);
         }
 
         public DateTextBoxTests() => Culture.UseEnglish();
@@ -123,6 +127,12 @@ namespace CyleTia.Tests
             Assert.Equal("12/05/19", new TypedDateBox().Type("120519").Text);
             Assert.Equal("12/05/2019", new TypedDateBox().Type("12052019").Text);
             Assert.Equal("12/05/", new TypedDateBox().Type("12/05/x").Text);
+            foreach (var shortcut in "\x01\x03\x16\x18")
+            {
+                var e = new KeyPressEventArgs(shortcut);
+                box.OnKeyPress(e);
+                Assert.False(e.Handled);
+            }
 
             box = new TypedDateBox().Type("12");
             Assert.Equal("12/", box.Text);
@@ -207,6 +217,9 @@ namespace CyleTia.Tests
                 frame.CalcSize(new Rectangle(0, 0, 600, 400));
                 Assert.Equal(2, frame.HitTest(460, 10));
 
+                frame.CloseBox = false;
+                frame.CalcSize(new Rectangle(0, 0, 600, 400));
+                Assert.Equal(9, frame.HitTest(580, 10));    // maximize takes the close button's place
                 frame.FormBorderStyle = FormBorderStyle.FixedSingle;
                 Assert.Equal(2, frame.HitTest(2, 2));
                 Assert.Equal(18, frame.HitTest(0, 200));
@@ -261,6 +274,10 @@ namespace CyleTia.Tests
                 Assert.Equal(Gui.ProgressFillColor.ToArgb(), bitmap.GetPixel(5, 5).ToArgb());
                 Assert.Equal(Color.White.ToArgb(), bitmap.GetPixel(60, 5).ToArgb());
             }
+            var marquee = (Timer)typeof(VVProgressBar).GetField("_marqueeTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(bar);
+            Assert.True(marquee.Enabled);
+            bar.Dispose();
+            Assert.False(marquee.Enabled);
         }
 
         [Fact]

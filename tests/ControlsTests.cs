@@ -22,7 +22,7 @@ namespace CyleTia.Tests
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         void Changed(string name) => PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(name));
         public string Name { get => _name; set { _name = value; Changed(nameof(Name)); } }
-        public int Age { get => _age; set { _age = value; Changed(nameof(Age)); } }
+        public int Age { get => _age; set { _age = value >= 0 ? value : throw new ArgumentOutOfRangeException(nameof(Age)); Changed(nameof(Age)); } }
         public DateTime Born { get => _born; set { _born = value; Changed(nameof(Born)); } }
         public decimal Weight { get => _weight; set { _weight = value; Changed(nameof(Weight)); } }
         public bool Active { get; set; }
@@ -56,7 +56,8 @@ namespace CyleTia.Tests
             Assert.Equal("", DataFormatter.FormatText(DateTime.MinValue, DataFormat.Date, 2));
             Assert.Equal("", DataFormatter.FormatText(DateTimeUtc.MinValue, DataFormat.DateTimeOfDay, 2));
             Assert.Equal("5/12/2024 1:05 PM", DataFormatter.FormatText(when, DataFormat.DateTimeOfDay, 2));
-            Assert.Equal("0.25", DataFormatter.FormatText(0.25, DataFormat.Percentage, 2));
+            Assert.Equal("25.00 %", DataFormatter.FormatText(0.25, DataFormat.Percentage, 2));
+            Assert.Equal("2.500", DataFormatter.FormatText(2.5, DataFormat.Decimal, 3));
             Assert.Equal("Yes", DataFormatter.FormatText(true, DataFormat.YesNo, 2));
             Assert.Equal("No", DataFormatter.FormatText(false, DataFormat.YesNo, 2));
             Assert.Equal("1:05 PM", DataFormatter.FormatText(when, DataFormat.TimeOfDay, 2));
@@ -87,6 +88,10 @@ namespace CyleTia.Tests
             Assert.True(DataFormatter.TryParse("2.75", typeof(decimal), out r) && (decimal)r == 2.75m);
             Assert.True(DataFormatter.TryParse(" 5/12/2024 ", typeof(DateTime), out r) && (DateTime)r == new DateTime(2024, 5, 12));
             Assert.True(DataFormatter.TryParse("01:30:00", typeof(TimeSpan), out r) && (TimeSpan)r == TimeSpan.FromMinutes(90));
+            // Typed numbers follow the regional format that values are shown in, not the UI language.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            Assert.True(DataFormatter.TryParse("1.234,5", typeof(decimal), out r) && (decimal)r == 1234.5m);
+            Culture.UseEnglish();
         }
 
         [Fact]
@@ -164,6 +169,11 @@ namespace CyleTia.Tests
                 form.ValidateChildren();
                 Assert.Equal(42, person.Age);
                 Assert.Equal("", errors.Text);
+
+                age.Text = "-1";
+                form.ValidateChildren();
+                Assert.Equal(42, person.Age);
+                Assert.Equal(age.ParseErrorMessage, errors.Text);
             }
         }
 
@@ -173,6 +183,11 @@ namespace CyleTia.Tests
             var binding = new BindingManager(new Control());
             Assert.Throws<ArgumentException>(() => binding.Bind(new Person(), "Age:Archived"));
             Assert.False(binding.Bind(new Person(), "Nothing.Here"));
+            Assert.False(binding.Bind(new Person(), "Nothing:Archived"));
+            Assert.True(binding.Bind(new Person { Options = Options.Archived }, "Options:Archived"));
+            Assert.Equal(true, binding.Value);
+            Assert.True(binding.Bind(new Person { Age = 3 }, "Age"));
+            Assert.Equal(3, binding.Value);
         }
     }
 }

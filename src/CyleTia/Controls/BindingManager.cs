@@ -89,7 +89,7 @@ namespace CyleTia.Controls
                     foreach (Control c in parent.Controls)
                     {
                         ctrl = c as IBoundControl;
-                        if (ctrl != null && ctrl.BoundMember != null)
+                        if (ctrl != null && ctrl.BoundMember != null && !IsExcluded(c, excludedControls))
                         {
                             ctrl.Bind(entity, overwrite);
                         }
@@ -210,9 +210,8 @@ namespace CyleTia.Controls
             else
             {
                 flagName = null;
-                // The flag type is cleared here, but _bitFlagValue keeps its earlier value when
-                // the same instance is rebound without a flag.
                 _bitFlagEnumType = null;
+                _bitFlagValue = null;
             }
 
             _bindingPath = null;
@@ -272,7 +271,7 @@ namespace CyleTia.Controls
                 // A flag suffix requires the final property to carry EnumerationAttribute naming
                 // the enum type. The flag name is parsed by Enum.Parse, which throws if the name
                 // is unknown.
-                if (flagName != null)
+                if (flagName != null && _bindingPath != null)
                 {
                     QuataTro.CyleTia.Api.EnumerationAttribute et =
                         _bindingPath[_bindingPath.Length - 1].GetCustomAttribute<QuataTro.CyleTia.Api.EnumerationAttribute>();

@@ -35,7 +35,11 @@ namespace CyleTia.Controls
                 }
 
                 // The shield is hidden when the process owner is already an administrator.
+                bool hadShield = _shieldVisible;
                 _shieldVisible = value && !IsElevated;
+                // The space added beside a shield that is no longer shown is taken away again.
+                if (hadShield && !_shieldVisible)
+                    Text = Text.Trim();
                 // Reading Handle forces the window handle to be created if it does not exist yet.
                 InternalNativeMethods.SendMessage(Handle, InternalNativeMethods.BM_SETSHIELD, IntPtr.Zero,
                                                   _shieldVisible ? (IntPtr)1 : IntPtr.Zero);
@@ -71,7 +75,8 @@ namespace CyleTia.Controls
                 }
 
                 // Tests whether the token's owner SID is the built-in Administrators group.
-                return WindowsIdentity.GetCurrent().Owner.IsWellKnown(WellKnownSidType.BuiltinAdministratorsSid);
+                using (var identity = WindowsIdentity.GetCurrent())
+                    return identity.Owner.IsWellKnown(WellKnownSidType.BuiltinAdministratorsSid);
             }
         }
     }

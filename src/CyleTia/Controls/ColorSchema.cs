@@ -62,7 +62,8 @@ namespace CyleTia.Controls
                 return _mouseOverBrush;
             }
 
-            // The earlier brush is replaced without being disposed.
+            // The earlier brush is released before it is replaced.
+            _mouseOverBrush?.Dispose();
             _mouseOverBrush = new SolidBrush(MouseOverEnd);
             _cacheMouseOverRect = rect;
             return _mouseOverBrush;
@@ -75,6 +76,7 @@ namespace CyleTia.Controls
                 return _normalBrush;
             }
 
+            _normalBrush?.Dispose();
             _normalBrush = new SolidBrush(End);
             _normalRect = rect;
             return _normalBrush;

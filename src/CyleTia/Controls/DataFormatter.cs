@@ -135,7 +135,7 @@ namespace CyleTia.Controls
                 case DataFormat.Decimal:
                     if (value is double)
                     {
-                        result = ((double)value).ToString(culture);
+                        result = ((double)value).ToString("F", culture);
                     }
                     else if (value is decimal)
                     {
@@ -146,7 +146,14 @@ namespace CyleTia.Controls
 
                     if (value is float)
                     {
-                        result = ((float)value).ToString(culture);
+                        result = ((float)value).ToString("F", culture);
+                    }
+                    break;
+
+                case DataFormat.Percentage:
+                    if (value is double || value is float || value is decimal)
+                    {
+                        result = ((IFormattable)value).ToString("P", culture);
                     }
                     break;
 
@@ -277,9 +284,9 @@ namespace CyleTia.Controls
                 Match m = _rxNumberValue.Match(value);
                 if (m.Success)
                 {
-                    // Parsing uses the UI culture's number format, while the regex was built from
-                    // the current culture. The two may differ.
-                    succeeded = int.TryParse(m.Value, NumberStyles.Number, CultureInfo.CurrentUICulture.NumberFormat,
+                    // Parsing uses the current culture's number format, the one values are
+                    // formatted with.
+                    succeeded = int.TryParse(m.Value, NumberStyles.Number, NumberFormatInfo.CurrentInfo,
                                              out i);
                     result = i;
                 }
@@ -293,7 +300,7 @@ namespace CyleTia.Controls
                 Match m = _rxNumberValue.Match(value);
                 if (m.Success)
                 {
-                    succeeded = long.TryParse(m.Value, NumberStyles.Number, CultureInfo.CurrentUICulture.NumberFormat,
+                    succeeded = long.TryParse(m.Value, NumberStyles.Number, NumberFormatInfo.CurrentInfo,
                                               out l);
                     result = l;
                 }
@@ -307,7 +314,7 @@ namespace CyleTia.Controls
                 Match m = _rxNumberValue.Match(value);
                 if (m.Success)
                 {
-                    succeeded = double.TryParse(m.Value, NumberStyles.Number, CultureInfo.CurrentUICulture.NumberFormat,
+                    succeeded = double.TryParse(m.Value, NumberStyles.Number, NumberFormatInfo.CurrentInfo,
                                                 out d);
                     result = d;
                 }
@@ -329,7 +336,7 @@ namespace CyleTia.Controls
                 Match m = _rxNumberValue.Match(value);
                 if (m.Success)
                 {
-                    succeeded = decimal.TryParse(m.Value, NumberStyles.Number, CultureInfo.CurrentUICulture.NumberFormat,
+                    succeeded = decimal.TryParse(m.Value, NumberStyles.Number, NumberFormatInfo.CurrentInfo,
                                                  out aux);
                     result = aux;
                 }

@@ -48,8 +48,11 @@ namespace CyleTia.Controls
             paintParams.hOldBitmap = InternalNativeMethods.SelectObject(paintParams.hMemDC, paintParams.hBitmap);
 
             // The caller must dispose the returned Graphics before calling EndPaint, so that
-            // drawing is flushed to the memory DC.
-            return Graphics.FromHdc(paintParams.hMemDC);
+            // drawing is flushed to the memory DC. The bitmap starts at the update rectangle's
+            // corner, so window coordinates are shifted onto it.
+            var g = Graphics.FromHdc(paintParams.hMemDC);
+            g.TranslateTransform(-paintParams.lpPaint.rcPaint.left, -paintParams.lpPaint.rcPaint.top);
+            return g;
         }
 
         public static void EndPaint(ref PaintParams paintParams)
@@ -58,9 +61,8 @@ namespace CyleTia.Controls
             int w = rc.right - rc.left;
             int h = rc.bottom - rc.top;
 
-            // The memory DC is sized to the update rectangle only, yet it is read here at the
-            // rectangle's window offset.
-            InternalNativeMethods.BitBlt(paintParams.hDC, rc.left, rc.top, w, h, paintParams.hMemDC, rc.left, rc.top,
+            // The memory DC is sized to the update rectangle only, so it is read from its origin.
+            InternalNativeMethods.BitBlt(paintParams.hDC, rc.left, rc.top, w, h, paintParams.hMemDC, 0, 0,
                                          InternalNativeMethods.TernaryRasterOperations.SRCCOPY);
             // The old bitmap is restored before the DC and bitmap are deleted, since a bitmap
             // still selected into a DC cannot be deleted.

@@ -143,6 +143,20 @@ namespace CyleTia.Controls
             base.OnKeyUp(kevent);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _borderPenClick.Dispose();
+                _backBrushNormal.Dispose();
+                _backBrushHover.Dispose();
+                _textBrush.Dispose();
+                _textBrushDisabled.Dispose();
+                _backBrushDisabled.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         protected override void OnPaintBackground(PaintEventArgs e)
         {
             Brush background;
@@ -180,12 +194,12 @@ namespace CyleTia.Controls
                 // Inset by one pixel so the dotted focus box sits inside the default or pressed
                 // border.
                 Rectangle clientRectangle = new Rectangle(1, 1, Width - 3, Height - 3);
-                Pen focusPen = new Pen(Brushes.Black, 1F);
+                using Pen focusPen = new Pen(Brushes.Black, 1F);
                 focusPen.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
                 e.Graphics.DrawRectangle(focusPen, clientRectangle);
             }
 
-            StringFormat textFormat = new StringFormat();
+            using StringFormat textFormat = new StringFormat();
             textFormat.LineAlignment = StringAlignment.Center;
             textFormat.Alignment = StringAlignment.Center;
             textFormat.Trimming = StringTrimming.EllipsisCharacter;

@@ -305,6 +305,7 @@ namespace CyleTia.Controls
         {
             _arrowHover = false;
             base.OnMouseLeave(e);
+            this.Invalidate();
 
         }
 
@@ -489,10 +490,10 @@ namespace CyleTia.Controls
             }
             finally
             {
-                // The buffer must be ended and the Graphics disposed even if drawing throws.
-                // Otherwise the paint cycle is left open.
-                GdiDoubleBuffer.EndPaint(ref paintParams);
+                // The Graphics must be disposed and the buffer ended even if drawing throws.
+                // Otherwise the paint cycle is left open. Disposing first flushes the drawing.
                 g.Dispose();
+                GdiDoubleBuffer.EndPaint(ref paintParams);
             }
         }
 
@@ -672,12 +673,13 @@ namespace CyleTia.Controls
 
             try
             {
-                // Exceptions from the setter are swallowed, so a rejected value leaves the source
-                // unchanged without telling the user.
+                // A value the setter rejects is reported like one that cannot be parsed.
                 _dataBindHelper.SetValue(value);
+                ValidationInfoProvider?.ClearError(this, "::internalValidation", false);
             }
             catch
             {
+                ValidationInfoProvider?.SetError(this, ParseErrorMessage, "::internalValidation", false);
             }
         }
 
@@ -723,9 +725,9 @@ namespace CyleTia.Controls
         private MemberInfo GetMemberInfo(object item, string memberName)
         {
             Type itemType = item.GetType();
-            // The cache holds a single member, keyed by the declaring type. Mixing item types
-            // therefore means repeated lookups.
-            if (_cacheGetMemberInfo != null && _cacheGetMemberInfo.DeclaringType == itemType)
+            // The cache holds a single member, keyed by the declaring type and the name. Mixing
+            // item types therefore means repeated lookups.
+            if (_cacheGetMemberInfo != null && _cacheGetMemberInfo.DeclaringType == itemType && _cacheGetMemberInfo.Name == memberName)
             {
                 return _cacheGetMemberInfo;
             }
@@ -812,9 +814,11 @@ namespace CyleTia.Controls
             try
             {
                 _bindingManager.Value = value;
+                ValidationInfoProvider?.ClearError(this, "::internalValidation", false);
             }
             catch
             {
+                ValidationInfoProvider?.SetError(this, ParseErrorMessage, "::internalValidation", false);
             }
         }
 

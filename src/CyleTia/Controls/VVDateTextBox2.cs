@@ -147,6 +147,7 @@ namespace CyleTia.Controls
             _dropDown.Show(this, 0, this.Height); 
             _dropDown.Focus();            
             _calendar.Focus();
+            _calendar.MouseEnter -= _calendar_MouseEnter;
             _calendar.MouseEnter += _calendar_MouseEnter; 
         }
 
@@ -237,7 +238,9 @@ namespace CyleTia.Controls
                 flag = true;
                 _flagApplyFormatting = true;
             }
-            else if (e.KeyChar == 8)
+            // Backspace, and Ctrl+A, Ctrl+C, Ctrl+V and Ctrl+X, which select all and use the
+            // clipboard.
+            else if (e.KeyChar == 8 || e.KeyChar == 1 || e.KeyChar == 3 || e.KeyChar == 22 || e.KeyChar == 24)
             {
                 _flagApplyFormatting = false;
             }

@@ -187,6 +187,8 @@ namespace CyleTia.Controls {
         /// creation time.
         /// </summary>
         private void CreateBorderPens() {
+            _borderPenActive?.Dispose();
+            _borderPenInactive?.Dispose();
             _borderPenActive = new Pen(_activeBorderColor , BorderWidth);
             _borderPenInactive = new Pen(_inactiveBorderColor , BorderWidth);
             InvalidateWindow(true);
@@ -199,6 +201,7 @@ namespace CyleTia.Controls {
             get { return _closeButtonVisible; }
             set {
                 _closeButtonVisible = value;
+                _closeButton.Visible = value;
                 InvalidateWindow(true);
             }
         }
@@ -516,6 +519,9 @@ namespace CyleTia.Controls {
             var region = e.ClipRegion ?? new Region(bounds);
             region.Exclude(rect);
             e.Graphics.Clip = region;
+            // The graphics keeps its own copy of the clip region.
+            if (region != e.ClipRegion)
+                region.Dispose();
             if (_borderWidth > 0)
                 e.Graphics.DrawRectangle(_formIsActive ? _borderPenActive : _borderPenInactive , 0 , 0 ,
                     bounds.Width - _borderWidth*2 + _borderWidth , bounds.Height - _borderWidth*2 + _borderWidth);

@@ -48,7 +48,8 @@ namespace CyleTia.Controls
             set
             {
                 base.BackColor = value;
-                // A new brush is created on every set, and only the newest is kept for painting.
+                // A new brush is created on every set, and the one it replaces is released.
+                _backColorBrush?.Dispose();
                 _backColorBrush = new SolidBrush(value); 
                 this.Invalidate(); 
             }
@@ -65,6 +66,7 @@ namespace CyleTia.Controls
             {
                 // No Invalidate here, so a new hover colour shows only on the next repaint.
                 _hoverBackColor = value;                 
+                _hoverBackColorBrush?.Dispose();
                 _hoverBackColorBrush = new SolidBrush(_hoverBackColor);
             }
         }
@@ -80,6 +82,7 @@ namespace CyleTia.Controls
             set
             {
                 _mouseDownBackColor = value;                 
+                _mouseDownBackColorBrush?.Dispose();
                 _mouseDownBackColorBrush = new SolidBrush(_mouseDownBackColor);
             }
         }
@@ -133,6 +136,17 @@ namespace CyleTia.Controls
 
             base.OnMouseUp(e);
             this.Invalidate(); 
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                _backColorBrush?.Dispose();
+                _hoverBackColorBrush?.Dispose();
+                _mouseDownBackColorBrush?.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs e)

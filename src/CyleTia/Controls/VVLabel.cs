@@ -220,6 +220,11 @@ namespace CyleTia.Controls
                 _dataBindHelper.PropertyChanged -= DataBindHelper_PropertyChanged;
             }
             _dataBindHelper = null;
+            if (disposing)
+            {
+                _pen?.Dispose();
+                _brush?.Dispose();
+            }
             base.Dispose(disposing);
         }
 
@@ -314,6 +319,8 @@ namespace CyleTia.Controls
             base.OnForeColorChanged(e);
             // The cached pen and brush keep the old colour. Clearing them makes OnPaint rebuild
             // them with the new one.
+            _pen?.Dispose();
+            _brush?.Dispose();
             _pen = null;
             _brush = null;
             this.Invalidate();

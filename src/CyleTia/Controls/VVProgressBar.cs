@@ -58,6 +58,7 @@ namespace CyleTia.Controls
             {
                 base.ForeColor = value;
 
+                _borderColorBrush?.Dispose();
                 _borderColorBrush = new SolidBrush(value);
                 Invalidate();
             }
@@ -71,6 +72,7 @@ namespace CyleTia.Controls
             set
             {
                 _fillColor = value;
+                _fillColorBrush?.Dispose();
                 _fillColorBrush = new SolidBrush(value);
 
                 Invalidate();
@@ -85,6 +87,7 @@ namespace CyleTia.Controls
             set
             {
                 _progressBackColor = value;
+                _progressBackColorBrush?.Dispose();
                 _progressBackColorBrush = new SolidBrush(value);
 
                 Invalidate();
@@ -156,6 +159,20 @@ namespace CyleTia.Controls
                 }
             }
 
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                // The marquee timer would otherwise keep ticking after the control is gone.
+                _marqueeTimer?.Dispose();
+                _marqueeTimer = null;
+                _borderColorBrush?.Dispose();
+                _fillColorBrush?.Dispose();
+                _progressBackColorBrush?.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         private void MarqueeTimer_Tick(object sender, EventArgs e)

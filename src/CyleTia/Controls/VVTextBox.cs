@@ -110,6 +110,14 @@ namespace CyleTia.Controls
             }
         }
 
+        protected override void OnHandleCreated(EventArgs e)
+        {
+            base.OnHandleCreated(e);
+            // The cue banner belongs to the native handle, so a new handle is given it again.
+            if (_cueBanner != null)
+                InternalNativeMethods.SendMessage(Handle, 5377, (IntPtr)1, _cueBanner);
+        }
+
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
         [Browsable(true)]
         [DefaultValue(null)]
@@ -242,6 +250,7 @@ namespace CyleTia.Controls
 
         protected void DetermineColors()
         {
+            _normalBorderPen.Dispose();
             switch (_style)
             {
                 case VVTextBoxStyle.TextBox:
@@ -470,7 +479,12 @@ namespace CyleTia.Controls
                         return true;
                     }
                     catch
-                    {}
+                    {
+                        // A setter that refuses the value is reported like text that cannot be parsed.
+                        if (ValidationInfoProvider != null)
+                            ValidationInfoProvider.SetError(
+                                this, ParseErrorMessage, "::internalValidation", false);
+                    }
 
                 }
                 else

@@ -223,7 +223,7 @@ namespace CyleTia.Controls
                     _isRequired = value;
                     // Re-runs validation immediately, so a required-field error can appear or
                     // clear as soon as the flag changes.
-                    OnValidating(new System.ComponentModel.CancelEventArgs());
+                    OnValidated(EventArgs.Empty);
                 }
             }
         }
@@ -242,6 +242,7 @@ namespace CyleTia.Controls
 
         protected void DetermineColors()
         {
+            _normalBorderPen.Dispose();
             switch (_style)
             {
                 case VVTextBoxStyle.TextBox:
@@ -435,6 +436,7 @@ namespace CyleTia.Controls
                 try
                 {
                     _dataBindHelper.SetValue(convertedValue);
+                    _currentBoundValue = text;
                 }
                 catch (Exception ex)
                 {
@@ -505,6 +507,8 @@ namespace CyleTia.Controls
             // Detaches from the binding before disposing, so entity changes no longer reach this
             // control.
             Unbind();
+            if (disposing)
+                _normalBorderPen.Dispose();
             base.Dispose(disposing);
         }
 
@@ -624,7 +628,7 @@ namespace CyleTia.Controls
 
                 // Prepare clipping region
                 var region = InternalNativeMethods.CreateRectRgn(1, 1, Width - 1, Height - 1);
-                InternalNativeMethods.SetWindowRgn(m.HWnd, region, false);
+                var regionSet = InternalNativeMethods.SetWindowRgn(m.HWnd, region, false) != 0;
 
                 // Call standard WndProc, which will draw the control in the narrower clipping region
                 base.WndProc(ref m);
@@ -632,8 +636,9 @@ namespace CyleTia.Controls
                 // Restore window region
                 InternalNativeMethods.SetWindowRgn(m.HWnd, IntPtr.Zero, false);
 
-                // Free region
-                InternalNativeMethods.DeleteObject(region);
+                // Free the region, unless the system took it over when it was set
+                if (!regionSet)
+                    InternalNativeMethods.DeleteObject(region);
             }
             else
             {

@@ -20,7 +20,8 @@ namespace CyleTia.Controls.SharedResources
             {
                 // Breaks into an attached debugger so the missing name is seen before the
                 // exception is thrown.
-                Debugger.Break();
+                if (Debugger.IsAttached)
+                    Debugger.Break();
                 throw new System.Exception($"Missing resource {name}");
             }
 
@@ -32,9 +33,11 @@ namespace CyleTia.Controls.SharedResources
             Stream srcStream = GetResourceStream($"SharedResources.{name}");
             
             if (srcStream is null)
-                Debugger.Break();
-            // A missing icon is not caught here; the null stream goes straight to the Icon
-            // constructor.
+            {
+                if (Debugger.IsAttached)
+                    Debugger.Break();
+                throw new System.Exception($"Missing resource {name}");
+            }
             return new Icon(srcStream);
         }
 
