@@ -19,7 +19,7 @@ namespace CyleTia.Controls
         {
         }
 
-        public ComboBoxItem(Tuple<TValue, string> expr1) : this(expr1.Item1, expr1.Item2)
+        public ComboBoxItem(Tuple<TValue, string> valueAndText) : this(valueAndText.Item1, valueAndText.Item2)
         {
         }
 

@@ -100,20 +100,20 @@ namespace CyleTia.Controls
 
         private void GetValue()
         {
-            object obj = _bindingManager.Value;
+            object value = _bindingManager.Value;
             // A null value falls back to the declared property type, so a null bool or int still
             // picks the matching branch below.
-            _boundType = obj != null ? obj.GetType() : _bindingManager.PropertyInfo.PropertyType;
+            _boundType = value != null ? value.GetType() : _bindingManager.PropertyInfo.PropertyType;
             if (_boundType == typeof(bool))
-                Checked = (bool)obj;
+                Checked = (bool)value;
             else if (_boundType == typeof(int))
-                Checked = (int)obj != 0;
+                Checked = (int)value != 0;
             else if (_boundType == typeof(long))
-                Checked = (long)obj != 0;
+                Checked = (long)value != 0;
             else if (_boundType == typeof(string))
-                Checked = !string.IsNullOrWhiteSpace((string)obj);
+                Checked = !string.IsNullOrWhiteSpace((string)value);
             else
-                Checked = obj != null;
+                Checked = value != null;
         }
 
         protected override void OnPaint(PaintEventArgs pevent)

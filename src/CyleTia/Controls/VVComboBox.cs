@@ -719,7 +719,7 @@ namespace CyleTia.Controls
             {
                 return value == null;
             }
-            return GetItemValue(item).Equals(value);
+            return itemValue.Equals(value);
         }
 
         private MemberInfo GetMemberInfo(object item, string memberName)

@@ -228,14 +228,14 @@ namespace CyleTia.Controls
 
         protected override void OnKeyPress(KeyPressEventArgs e)
         {
-            bool flag = false;
+            bool isSeparator = false;
             if (char.IsDigit(e.KeyChar))
             {
                 _flagApplyFormatting = true;
             }
-            else if (((IEnumerable<char>)_acceptedChars).Contains<char>(e.KeyChar))
+            else if (_acceptedChars.Contains(e.KeyChar))
             {
-                flag = true;
+                isSeparator = true;
                 _flagApplyFormatting = true;
             }
             // Backspace, and Ctrl+A, Ctrl+C, Ctrl+V and Ctrl+X, which select all and use the
@@ -249,7 +249,7 @@ namespace CyleTia.Controls
                 e.Handled = true;
                 _flagApplyFormatting = false;
             }
-            if (flag)
+            if (isSeparator)
             {
                 string text = Text;
                 // When a separator is typed next to an identical one, no second copy is inserted.
@@ -305,30 +305,30 @@ namespace CyleTia.Controls
                         return;
                     }
                 }
-                char ch2 = _format[oldText.Length];
+                char nextFormatChar = _format[oldText.Length];
                 // Expands the year once two year digits have been typed into a "yyyy" slot. For
                 // example, "12/05/24" becomes "12/05/2024". Values 18, 19 and 20 are left alone
                 // because they may be the start of a four-digit year such as 19xx or 20xx. The
                 // re-entrant OnTextChanged call then lets the next separator be appended if the
                 // format has one.
-                if (((ch2 == 'y') && IsYearThirdDigit(oldText.Length)) && (int.TryParse(Text.Substring(oldText.Length - 2), out int item) && !new int[] { 18, 19, 20 }.Contains<int>(item)))
+                if (((nextFormatChar == 'y') && IsYearThirdDigit(oldText.Length)) && (int.TryParse(Text.Substring(oldText.Length - 2), out int twoDigitYear) && !new int[] { 18, 19, 20 }.Contains(twoDigitYear)))
                 {
                     // Formatting is switched off while Text is reassigned, so the nested
                     // TextChanged from that assignment does not format a second time.
                     _flagApplyFormatting = false;
-                    Text = oldText.Substring(0, oldText.Length - 2) + GetCentury(item).ToString();
+                    Text = oldText.Substring(0, oldText.Length - 2) + GetCentury(twoDigitYear).ToString();
                     SelectionStart = Text.Length;
                     _flagApplyFormatting = true;
                     OnTextChanged(e);
                 }
-                else if (!RepresentsDigit(ch2))
+                else if (!RepresentsDigit(nextFormatChar))
                 {
                     _flagApplyFormatting = false;
-                    Text = Text + ch2.ToString();
+                    Text = Text + nextFormatChar.ToString();
                     this.SelectionStart = Text.Length;
                     // Remembers the separator that was inserted automatically, so OnLeave can
                     // strip it if the user stops typing right after it.
-                    _autoAppendChar = ch2;
+                    _autoAppendChar = nextFormatChar;
                 }
             }
             catch (Exception)
@@ -382,18 +382,18 @@ namespace CyleTia.Controls
                     ValidationInfoProvider.ClearError(this, "::internalValidation", false); 
                 }
 
-                DateTime time1;
-                string text1 = this.Text.Trim();
+                DateTime date;
+                string text = this.Text.Trim();
                 // An empty or whitespace-only box gives null with no error. Text that cannot be
                 // parsed also gives null, but records ParseErrorMessage under the
                 // "::internalValidation" key.
-                if (text1 == "")
+                if (text == "")
                 {
                     return null;
                 }
-                if (DateTime.TryParse(text1, out time1))
+                if (DateTime.TryParse(text, out date))
                 {
-                    return new DateTime?(time1);
+                    return date;
                 }
 
                 if (ValidationInfoProvider != null)

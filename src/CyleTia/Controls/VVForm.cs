@@ -76,9 +76,9 @@ namespace CyleTia.Controls {
         private void DetermineBorderWidth() {
             _defaultFormBorderWidth = InternalNativeMethods.GetSystemMetrics(32);
             _defaultFormBorderHeight = InternalNativeMethods.GetSystemMetrics(33);
-            var num = InternalNativeMethods.GetSystemMetrics(92);
-            _defaultFormBorderWidth += num;
-            _defaultFormBorderHeight += num;
+            var paddedBorder = InternalNativeMethods.GetSystemMetrics(92);
+            _defaultFormBorderWidth += paddedBorder;
+            _defaultFormBorderHeight += paddedBorder;
         }
 
         [DefaultValue(24)]
@@ -375,13 +375,13 @@ namespace CyleTia.Controls {
                     // matches the button bounds.
                     var client = PointToWindow(
                         PointToScreen(new Point((int) msg.LParam.ToInt64())));
-                    var flag = button.Bounds.Contains(client);
+                    var overButton = button.Bounds.Contains(client);
                     switch (msg.Msg) {
                         // Dragging off the button while held shows Hover rather than Normal, and
                         // dragging back shows Pressed again, so the user can cancel by releasing
                         // elsewhere.
                         case 512:
-                            if (flag) {
+                            if (overButton) {
                                 if (button.State != ButtonChrome.ButtonState.Pressed) {
                                     button.State = ButtonChrome.ButtonState.Pressed;
                                     DrawButton(button);
@@ -393,7 +393,7 @@ namespace CyleTia.Controls {
                             break;
                         // The click only counts when the release happens inside the button bounds.
                         case 514:
-                            return flag;
+                            return overButton;
                     }
                 }
             } finally {

@@ -69,11 +69,11 @@ namespace CyleTia.Controls
             get
             {
                 FontFamily f = this.Font.FontFamily;
-                float lineSpaceing = f.GetLineSpacing(this.Font.Style);
+                float lineSpacing = f.GetLineSpacing(this.Font.Style);
                 float ascent = f.GetCellAscent(this.Font.Style);  // Ascent is the height above the base line.
                 // The font height is scaled by the ascent's share of the line spacing. For
                 // example, a height of 16 with ascent 1800 out of spacing 2400 gives 12.
-                return (int)Math.Ceiling((this.Font.GetHeight() * ascent) / lineSpaceing);
+                return (int)Math.Ceiling((this.Font.GetHeight() * ascent) / lineSpacing);
             }
         }
 

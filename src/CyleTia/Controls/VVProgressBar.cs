@@ -236,7 +236,7 @@ namespace CyleTia.Controls
                 // position 50 its X is 95. This uses the full Width and ignores padding, border
                 // and gap horizontally.
                 int width = Width / 20;
-                int actualPos = (int)(((float)Width - (float)width) / 100 * _marqueePos);
+                int actualPos = (int)(((float)Width - width) / 100 * _marqueePos);
                 bounds.X = actualPos;
                 bounds.Width = width;
 
@@ -245,7 +245,7 @@ namespace CyleTia.Controls
             else
             {
                 // Bar
-                var barpercent = ((float)Value - (float)Minimum) / (Maximum - Minimum);
+                var barpercent = ((float)Value - Minimum) / (Maximum - Minimum);
                 // The width is scaled from the already inset bounds. For example, Value 30 in a
                 // range of 0 to 100 on a 200-pixel inner area gives a 60-pixel fill.
                 bounds.Width = (int)(barpercent * bounds.Width);

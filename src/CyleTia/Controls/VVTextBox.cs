@@ -115,7 +115,7 @@ namespace CyleTia.Controls
             base.OnHandleCreated(e);
             // The cue banner belongs to the native handle, so a new handle is given it again.
             if (_cueBanner != null)
-                InternalNativeMethods.SendMessage(Handle, 5377, (IntPtr)1, _cueBanner);
+                InternalNativeMethods.SendMessage(Handle, InternalNativeMethods.EM_SETCUEBANNER, (IntPtr)1, _cueBanner);
         }
 
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
@@ -127,9 +127,9 @@ namespace CyleTia.Controls
             get { return _cueBanner; }
             set
             {
-                // 5377 is sent with a wParam of 1 and the banner text; the handle is created here
+                // EM_SETCUEBANNER is sent with a wParam of 1 and the banner text; the handle is created here
                 // if it does not exist yet.
-                InternalNativeMethods.SendMessage(Handle, 5377, (IntPtr)1, value);
+                InternalNativeMethods.SendMessage(Handle, InternalNativeMethods.EM_SETCUEBANNER, (IntPtr)1, value);
                 _cueBanner = value;
             }
         }
@@ -367,7 +367,7 @@ namespace CyleTia.Controls
                     if (!_autoScrollbarVisible)
                     {
                         _autoScrollbarVisible = true;
-                        InternalNativeMethods.ShowScrollBar(Handle, 1, 1);
+                        InternalNativeMethods.ShowScrollBar(Handle, NativeConstants.SB_VERT, NativeConstants.TRUE);
                     }
                 }
                 else
@@ -375,7 +375,7 @@ namespace CyleTia.Controls
                     if (_autoScrollbarVisible)
                     {
                         _autoScrollbarVisible = false;
-                        InternalNativeMethods.ShowScrollBar(Handle, 1, 0);
+                        InternalNativeMethods.ShowScrollBar(Handle, NativeConstants.SB_VERT, NativeConstants.FALSE);
                     }
                 }
             }
@@ -526,7 +526,7 @@ namespace CyleTia.Controls
             try
             {
                 InternalNativeMethods.RECT rect = default(InternalNativeMethods.RECT);
-                if (InternalNativeMethods.GetWindowRect(m.HWnd, ref rect) == 0)
+                if (InternalNativeMethods.GetWindowRect(m.HWnd, ref rect) == NativeConstants.FALSE)
                     return;
 
                 using (var g = Graphics.FromHdc(dc))

@@ -518,16 +518,16 @@ namespace CyleTia.Controls
             {
                 // This throws when the control is not bound. The catch below then disables the
                 // control and shows the error marker.
-                object text = _dataBindHelper.GetValue();
+                object value = _dataBindHelper.GetValue();
 
                 _flagIsChangingText = true;
                 if (Format == null)
                 {
-                    _currentBoundValue = DataFormatter.FormatText(text, TextFormat, 2);
+                    _currentBoundValue = DataFormatter.FormatText(value, TextFormat, 2);
                 }
                 else
                 {
-                    FormatEventArgs e = new FormatEventArgs(text);
+                    FormatEventArgs e = new FormatEventArgs(value);
                     Format(this, e);
                     _currentBoundValue = e.FormattedText;
                 }

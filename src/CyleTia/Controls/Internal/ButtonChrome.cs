@@ -128,7 +128,7 @@ namespace CyleTia.Controls.Internal
         private int _offsetX;
         private int _offsetY;
 
-        private Size _sz;
+        private Size _imageSize;
 
         public ButtonChrome()
         {
@@ -190,7 +190,7 @@ namespace CyleTia.Controls.Internal
                 // Example: bounds 48 wide and an image 16 wide give an offset of 16.
                 _offsetX = (Bounds.Width - Image.Width)/2;
                 _offsetY = (Bounds.Height - Image.Height)/2;
-                _sz = Image.Size;
+                _imageSize = Image.Size;
             }
         }
 
@@ -214,7 +214,7 @@ namespace CyleTia.Controls.Internal
             }
 
             if (_image != null)
-                g.DrawImage(_image, _bounds.Left + _offsetX, _bounds.Top + _offsetY, _sz.Width, _sz.Height);
+                g.DrawImage(_image, _bounds.Left + _offsetX, _bounds.Top + _offsetY, _imageSize.Width, _imageSize.Height);
 
         }
     }
