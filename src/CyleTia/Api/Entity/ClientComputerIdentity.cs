@@ -47,7 +47,7 @@ namespace CyleTia.Api.Entity
             // Clearing the resolver stops external entities or DTDs in the input from being
             // resolved.
             doc.XmlResolver = null;
-            var uid = new ClientComputerIdentity();
+            var identity = new ClientComputerIdentity();
             doc.LoadXml(xml);
 
             XmlNamespaceManager ns = new XmlNamespaceManager(doc.NameTable);
@@ -59,10 +59,10 @@ namespace CyleTia.Api.Entity
 
             // A missing child element throws NullReferenceException, since SelectSingleNode
             // returns null for it.
-            uid.ClientInstallationId = root.SelectSingleNode("dn:Id", ns).InnerText;
-            uid.ComputerSid          = root.SelectSingleNode("dn:Sid", ns).InnerText;
-            uid.ComputerName         = root.SelectSingleNode("dn:Name", ns).InnerText;
-            return uid;
+            identity.ClientInstallationId = root.SelectSingleNode("dn:Id", ns).InnerText;
+            identity.ComputerSid          = root.SelectSingleNode("dn:Sid", ns).InnerText;
+            identity.ComputerName         = root.SelectSingleNode("dn:Name", ns).InnerText;
+            return identity;
         }
 
         public static ClientComputerIdentity Create()

@@ -71,7 +71,7 @@ namespace CyleTia.Client.Loader.Internal
 			bool wrongAcl = true;
 
 			// Enumerate all FileSystemRights enum values and make a sum of all those valus to check for any offending ACLs with more permissions than needed
-			var allRights = (int)Enum.GetValues(typeof(FileSystemRights)).Cast<int>().Sum();
+			var allRights = Enum.GetValues(typeof(FileSystemRights)).Cast<int>().Sum();
 
 			// To ensure correct ACL, we remove any incorrect ACL and ensure the other is there
 			foreach (FileSystemAccessRule rule in rules)

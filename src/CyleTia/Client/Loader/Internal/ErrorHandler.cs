@@ -79,16 +79,16 @@ namespace CyleTia.Client.Loader.Internal
 
 			// Append any nested exceptions.
 			string trace = Exception.StackTrace;
-			Exception exc2 = Exception;
-			while(exc2 != null)
-			{	info.Append(exc2.GetType().ToString() + ":\r\n");
+			Exception inner = Exception;
+			while(inner != null)
+			{	info.Append(inner.GetType().ToString() + ":\r\n");
 				info.Append("-----------------------------------------------------------------------------\r\n");
-				info.Append(exc2.Message + "\r\n\r\n");
+				info.Append(inner.Message + "\r\n\r\n");
 
-				exc2 = exc2.InnerException;
+				inner = inner.InnerException;
 				// Uses the first non-empty stack trace found, starting from the outermost
 				// exception.
-				if(string.IsNullOrEmpty(trace) && exc2!=null) trace = exc2.StackTrace;
+				if(string.IsNullOrEmpty(trace) && inner!=null) trace = inner.StackTrace;
 			}
 			info.Append("Stack trace:\r\n");
 			info.Append(trace);

@@ -38,15 +38,15 @@ namespace CyleTia.Client.Loader.Internal
 			string dir = Path.GetDirectoryName(path);
 			string filename = Path.ChangeExtension(Path.GetFileName(path), "resources.dll");
 
-			var res = new List<CultureInfo>();
-			foreach(var dd in Directory.GetDirectories(dir))
-			{	string d = Path.GetFileName(dd);
+			var cultures = new List<CultureInfo>();
+			foreach(var subdirectory in Directory.GetDirectories(dir))
+			{	string name = Path.GetFileName(subdirectory);
 				// A culture counts only if its folder holds the entry assembly's satellite file,
 				// for example "Loader.resources.dll".
-				if(_rx.IsMatch(d) && File.Exists(Path.Combine(dir, d, filename)))
-					res.Add(new CultureInfo(d));
+				if(_rx.IsMatch(name) && File.Exists(Path.Combine(dir, name, filename)))
+					cultures.Add(new CultureInfo(name));
 			}
-			return res;
+			return cultures;
 		}
 	}
 }

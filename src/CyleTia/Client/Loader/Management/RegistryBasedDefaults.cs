@@ -92,14 +92,12 @@ namespace CyleTia.Client.Loader.Management
 				var value = key.GetValue("ServerMru");
 				if (value is int)
 				{
-					var valueInt = (int)value;
-					appSettings.UseMruList = valueInt != 0;
+					appSettings.UseMruList = (int)value != 0;
 				}
 				value = key.GetValue("ServerLookup");
 				if (value is int)
 				{
-					var valueInt = (int)value;
-					appSettings.QueryAD = valueInt != 0;
+					appSettings.QueryAD = (int)value != 0;
 				}
 				value = key.GetValue("Servers");
 				var serversStr = value as string[];
@@ -118,8 +116,7 @@ namespace CyleTia.Client.Loader.Management
 				var value = key.GetValue("AutoConnect");
 				if (value is int)
 				{
-					var valueInt = (int)value;
-					appSettings.AutoConnect = valueInt != 0;
+					appSettings.AutoConnect = (int)value != 0;
 				}
 				value = key.GetValue("AutoConnectHost");
 				var strVal = value as string;
@@ -145,8 +142,7 @@ namespace CyleTia.Client.Loader.Management
 				var value = key.GetValue("DefaultPort");
 				if (value is int)
 				{
-					var intVal = (int)value;
-					appSettings.DefaultPort = intVal;
+					appSettings.DefaultPort = (int)value;
 				}
 			}
 			catch (Exception ex)

@@ -131,7 +131,7 @@ namespace CyleTia.Client.Loader.ServiceClient
 				// The last iteration reads 0 bytes and writes nothing, which ends the loop.
 				destination.Write(buffer, 0, read);
 				totalRead += read;
-				var report = (int)Math.Ceiling((float)(totalRead / expectedLength * 100.0f));
+				var report = (int)Math.Ceiling(totalRead / expectedLength * 100.0f);
 				if (report != lastReport && progress != null)
 				{
 					lastReport = report;

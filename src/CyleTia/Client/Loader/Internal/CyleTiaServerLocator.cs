@@ -92,11 +92,11 @@ namespace CyleTia.Client.Loader.Internal
 			using var result = searcher.FindAll();
 			if (result != null)
 			{
-				foreach (SearchResult _connectionPoint in result)
+				foreach (SearchResult connectionPoint in result)
 				{
 					try
 					{
-						using var entry = _connectionPoint.GetDirectoryEntry();
+						using var entry = connectionPoint.GetDirectoryEntry();
 						servers.Add(new ServerHostInfo(entry));
 					}
 					catch
