@@ -273,11 +273,11 @@ namespace CyleTia.Controls
                 // is unknown.
                 if (flagName != null && _bindingPath != null)
                 {
-                    QuataTro.CyleTia.Api.EnumerationAttribute et =
-                        _bindingPath[_bindingPath.Length - 1].GetCustomAttribute<QuataTro.CyleTia.Api.EnumerationAttribute>();
-                    if (et != null)
+                    EnumerationAttribute enumerationAttribute =
+                        _bindingPath[_bindingPath.Length - 1].GetCustomAttribute<EnumerationAttribute>();
+                    if (enumerationAttribute != null)
                     {
-                        _bitFlagEnumType = et.EnumType;
+                        _bitFlagEnumType = enumerationAttribute.EnumType;
                     }
 
                     if (_bitFlagEnumType == null)

@@ -442,18 +442,18 @@ namespace CyleTia.Controls
         {
             try
             {
-                var ret = _bindingManager.Value;
+                var value = _bindingManager.Value;
                 if (Format != null)
                 {
-                    var fea = new FormatEventArgs(ret);
-                    Format(this, fea);
-                    Text = fea.FormattedText;
+                    var args = new FormatEventArgs(value);
+                    Format(this, args);
+                    Text = args.FormattedText;
                 }
                 else
                 {
                     // With no Format handler, the built-in formatter is used, with 2 passed as its
                     // last argument.
-                    Text = DataFormatter.FormatText(ret, TextFormat, 2);
+                    Text = DataFormatter.FormatText(value, TextFormat, 2);
                 }
             }
             catch { }
@@ -507,9 +507,9 @@ namespace CyleTia.Controls
         {
             if (_bindingManager.PropertyInfo != null)
             {
-                var mlattr = _bindingManager.PropertyInfo.GetCustomAttribute<MaxLengthAttribute>();
-                if (mlattr != null)
-                    MaxLength = mlattr.MaxLength;
+                var maxLengthAttr = _bindingManager.PropertyInfo.GetCustomAttribute<MaxLengthAttribute>();
+                if (maxLengthAttr != null)
+                    MaxLength = maxLengthAttr.MaxLength;
 
                 // A property without a setter makes the box read-only.
                 if (!_bindingManager.PropertyInfo.CanWrite)
